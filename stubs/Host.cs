@@ -28,6 +28,11 @@ namespace UnityEngine
         /// </summary>
         public static void AddScene(string name, Action build) => SceneManager.Add(name, build);
 
+        /// <summary>
+        /// Every component of type T on the scene's active objects.
+        /// </summary>
+        public static List<T> FindAll<T>() => objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToList();
+
         public static void Press(Key key) => Keyboard.current[key].Press(frameCount + 1);
 
         public static void Release(Key key) => Keyboard.current[key].isPressed = false;
@@ -116,8 +121,7 @@ namespace UnityEngine
 
         internal static IEnumerable<MonoBehaviour> Behaviours(bool mustHaveStarted)
         {
-            return objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>()
-                .Where(b => b.enabled && (b.started || !mustHaveStarted)).ToList();
+            return FindAll<MonoBehaviour>().Where(b => b.enabled && (b.started || !mustHaveStarted)).ToList();
         }
 
         internal static bool Receives(MonoBehaviour behaviour) => !behaviour.isDestroyed && behaviour.enabled && behaviour.gameObject.activeInHierarchy;

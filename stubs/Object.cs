@@ -65,7 +65,7 @@ namespace UnityEngine
 
         public static T FindAnyObjectByType<T>() where T : Object
         {
-            return Host.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+            return Host.FindAll<T>().FirstOrDefault();
         }
 
         internal Object Copy()

@@ -236,7 +236,7 @@ namespace UnityEngine
             var bodyOf = colliders.ToDictionary(c => c.id, c => c.attachedRigidbody);
             var contacts = new Dictionary<(int, int), (Collider2D, Collider2D)>();
             var joined = new List<(Rigidbody2D body, FixedJoint2D joint)>();
-            foreach (Rigidbody2D body in Host.objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Rigidbody2D>()).Where(b => b != null).ToList())
+            foreach (Rigidbody2D body in Host.FindAll<Rigidbody2D>())
             {
                 FixedJoint2D joint = body.GetComponent<FixedJoint2D>();
                 if (joint != null && joint.enabled && joint.connectedBody)
@@ -289,8 +289,7 @@ namespace UnityEngine
 
         private static IEnumerable<Collider2D> Colliders(int layerMask)
         {
-            return Host.objects.Where(g => g.activeInHierarchy && (layerMask & (1 << g.layer)) != 0)
-                .SelectMany(g => g.components).OfType<Collider2D>().Where(c => c.enabled);
+            return Host.FindAll<Collider2D>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
         }
 
         private static (int, int) Key(Collider2D a, Collider2D b) => a.id < b.id ? (a.id, b.id) : (b.id, a.id);
