@@ -55,9 +55,10 @@ public static class Commands
             return null;
         }
         bool hold = words[0] == "hold" && words.Length == 3;
-        if (!Enum.TryParse(hold ? words[1] : words[0], true, out Key key) || words.Length != (hold ? 3 : 1))
+        string name = hold ? words[1] : words[0];
+        if (!Enum.TryParse(name, true, out Key key) || char.IsDigit(name[0]) || words.Length != (hold ? 3 : 1))
         {
-            return "unknown line; type a key name, hold KEY SECONDS, wait SECONDS, click METHOD or gizmos";
+            return "unknown line; type a key name (D, Space, Digit1, ...), hold KEY SECONDS, wait SECONDS, click METHOD or gizmos";
         }
         if (!Seconds(hold ? words[2] : "0", out float seconds)) return "seconds must be a number";
         Host.Press(key);

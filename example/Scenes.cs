@@ -155,7 +155,7 @@ public static class Scenes
         pockets.flickerScript = flicker;
         player.AddComponent<PlayerSurvival>();
         var combat = player.AddComponent<PlayerCombat>();
-        combat.attackPoint = Place("AttackPoint", 0.8f, 1f, visuals.transform).transform;
+        combat.attackPoint = Place("AttackPoint", 0.8f, 0.9f, visuals.transform).transform;
         combat.targetLayers = (1 << Rats) | (1 << Destructible);
         return player;
     }
