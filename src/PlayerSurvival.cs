@@ -40,6 +40,8 @@ public class PlayerSurvival : MonoBehaviour
     public int ratHitsToBreakBottle = 2;
     [Tooltip("Сколько жажды восстанавливает один глоток из бутылки")]
     public float thirstRestoredPerSip = 35f;
+    [Tooltip("Сколько голода восстанавливает одна еда")]
+    public float hungerRestoredPerFood = 35f;
     
     private int consecutiveRatHits = 0;
     private PlayerMovement playerMovement;
@@ -305,8 +307,8 @@ public class PlayerSurvival : MonoBehaviour
         {
             if (playerPockets.foodCount > 0)
             {
-                // This only removes an item; hunger itself is not raised here.
                 playerPockets.foodCount -= 1;
+                hunger = Mathf.Min(100f, hunger + hungerRestoredPerFood);
                 
                 PlayerThoughts t = GetComponent<PlayerThoughts>();
                 if (t == null) t = GetComponentInChildren<PlayerThoughts>();

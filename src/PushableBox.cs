@@ -128,10 +128,11 @@ public class PushableBox : MonoBehaviour
             if (playerMovement != null)
             {
                 playerMovement.isPushingBox = true;
+                playerMovement.currentBox = this;
                 // The speed is saved here and restored on release; a second grab while held would
                 // overwrite the saved value with the push speed.
-                originalPlayerSpeed = playerMovement.moveSpeed;
-                playerMovement.moveSpeed = playerPushSpeed;
+                originalPlayerSpeed = playerMovement.pushSpeed;
+                playerMovement.pushSpeed = playerPushSpeed;
             }
         }
         else
@@ -155,7 +156,7 @@ public class PushableBox : MonoBehaviour
             if (playerMovement != null)
             {
                 playerMovement.isPushingBox = false;
-                playerMovement.moveSpeed = originalPlayerSpeed;
+                playerMovement.pushSpeed = originalPlayerSpeed;
             }
 
             // The box is frozen again only after the joint is gone, so the player is not held in

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>
 /// Job 21: the pause menu.
 /// </summary>
