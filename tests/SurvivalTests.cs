@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -5,6 +6,48 @@ using Xunit;
 /// </summary>
 public class SurvivalTests
 {
+    [Fact]
+    public void HungerAndThirstFallAndEmptyOnesCostHealth()
+    {
+        Game.Load("GameLevel");
+        PlayerSurvival survival = Game.Survival;
+        float hunger = survival.hunger, thirst = survival.thirst;
+        Game.Play("wait 10");
+        Assert.Equal(hunger - 5f, survival.hunger, 1);
+        Assert.Equal(thirst - 8f, survival.thirst, 1);
+
+        survival.hunger = 0f;
+        survival.thirst = 0f;
+        Game.Play("wait 2");
+        Assert.Equal(95f, survival.currentHealth, 1);
+        Assert.Contains(Game.Thought, survival.criticalBothThoughts);
+    }
+
+    [Fact]
+    public void HealthRegeneratesOnlyWithBothAboveTheThresholdAndEachEmptyStatHasItsOwnRate()
+    {
+        Game.Load("GameLevel");
+        PlayerSurvival survival = Game.Survival;
+        survival.currentHealth = 50f;
+        Game.Play("wait 2");
+        Assert.Equal(52f, survival.currentHealth, 1);
+        survival.hunger = 59f;
+        Game.Play("wait 2");
+        Assert.Equal(52f, survival.currentHealth, 1);
+        survival.hunger = 29f;
+        Game.Play("wait 3.1");
+        Assert.Contains(Game.Thought, survival.hungerThoughts);
+
+        survival.hunger = 0f;
+        Game.Play("wait 2");
+        Assert.Equal(50f, survival.currentHealth, 1);
+        Assert.Contains(Game.Thought, survival.criticalHungerThoughts);
+        survival.hunger = 50f;
+        survival.thirst = 0f;
+        Game.Play("wait 2");
+        Assert.Equal(47f, survival.currentHealth, 1);
+    }
+
     [Fact]
     public void CraftingEatingAndDrinkingUseThePockets()
     {
@@ -32,5 +75,37 @@ public class SurvivalTests
         Assert.InRange(Game.Survival.thirst, 84.5f, 85f);
         Game.Play("Q");
         Assert.Equal("Бутылка пуста!", Game.Thought);
+        pockets.hasBottle = false;
+        Game.Play("Q");
+        Assert.Equal("У меня нет бутылки, чтобы пить на ходу.", Game.Thought);
+    }
+
+    [Fact]
+    public void TwoRatHitsBreakTheBottle()
+    {
+        Game.Load("GameLevel");
+        PocketLightSystem pockets = Game.Pockets;
+        pockets.hasBottle = true;
+        pockets.waterBottleCharges = 3;
+        Game.MovePlayer(36f, 0f);
+
+        Assert.True(Game.RunUntil(() => !pockets.hasBottle, 10f));
+        Assert.Equal(0, pockets.waterBottleCharges);
+        Assert.Equal("О нет! Крысы разбили бутылку!", Game.Thought);
+        Assert.InRange(Game.Survival.currentHealth, 80f, 85f);
+    }
+
+    [Fact]
+    public void ADrinkResetsTheHitsTowardBreakingTheBottle()
+    {
+        Game.Load("GameLevel");
+        PocketLightSystem pockets = Game.Pockets;
+        pockets.hasBottle = true;
+        pockets.waterBottleCharges = 3;
+        Game.Play("H", "Q", "H");
+        Assert.True(pockets.hasBottle);
+        Game.Play("H");
+        Assert.False(pockets.hasBottle);
+        Assert.Equal(0, pockets.waterBottleCharges);
     }
 }
