@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -6,6 +7,7 @@ using System.Text;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -86,12 +88,26 @@ public static class Commands
             view.AppendLine(pockets.currentLight == PocketLightSystem.LightType.None ? "light: none"
                 : $"light: {pockets.currentLight}, {pockets.currentItemLifetime:F1} s left");
         }
-        view.AppendLine("texts: " + string.Join(", ", Host.FindAll<TMP_Text>().Where(t => t.text != "").Select(t => $"{t.name} \"{t.text}\"")));
-        view.AppendLine("images: " + string.Join(", ", Host.FindAll<Image>().Select(Fill)));
-        view.AppendLine("panels: " + string.Join(", ", Host.FindAll<RectTransform>().Where(t => t.name.EndsWith("Panel") || t.name.EndsWith("Group")).Select(t => t.name)));
-        view.Append("rats: " + string.Join(", ", Host.FindAll<RatAI>().Select(r => $"{r.name} {r.currentState} at {r.transform.position.x:F1}, health {ratHealth.GetValue(r)}")));
-        return view.ToString();
+        List(view, "texts", Host.FindAll<TMP_Text>().Where(t => t.text != "").Select(t => $"{t.name} \"{t.text}\""));
+        List(view, "images", Host.FindAll<Image>().Select(Fill));
+        List(view, "panels", Host.FindAll<RectTransform>().Where(t => t.name.EndsWith("Panel") || t.name.EndsWith("Group")).Select(t => t.name));
+        List(view, "props", Host.FindAll<SpriteRenderer>()
+            .Where(r => r.GetComponent<InteractiveChest>() || r.GetComponent<DestructibleObject>() || r.GetComponent<PushableBox>() || r.GetComponent<ItemPickup>())
+            .Select(r => $"{r.sprite.name} at {r.transform.position.x:F1}"));
+        List(view, "rats", Host.FindAll<RatAI>().Select(r => $"{r.name} {r.currentState} at {r.transform.position.x:F1}, health {ratHealth.GetValue(r)}"));
+        List(view, "camera", Host.FindAll<SmartCamera>().Select(c => $"at {(Vector2)c.transform.position}, tilted {c.GetCameraTilt:F2}"));
+        List(view, "lights", Host.FindAll<Light2D>().Where(l => l.enabled).Select(l => $"{l.name} {l.intensity:F2} at {Angle(l.transform):F2}"));
+        List(view, "rocking", Host.FindAll<ShipRocking>().Select(r => $"{r.name} at {Angle(r.transform):F2}"));
+        return view.ToString().TrimEnd();
     }
+
+    private static void List(StringBuilder view, string label, IEnumerable<string> items)
+    {
+        string joined = string.Join(", ", items);
+        if (joined != "") view.AppendLine($"{label}: {joined}");
+    }
+
+    private static float Angle(Transform transform) => transform.eulerAngles.z > 180f ? transform.eulerAngles.z - 360f : transform.eulerAngles.z;
 
     private static string Fill(Image image)
     {
