@@ -187,9 +187,9 @@ namespace UnityEngine
             if (target is GameObject gameObject)
             {
                 foreach (Transform child in gameObject.transform.children.ToList()) DestroyNow(child.gameObject);
-                foreach (Component component in gameObject.components) component.isDestroyed = true;
                 gameObject.transform.parent?.children.Remove(gameObject.transform);
                 objects.Remove(gameObject);
+                foreach (Component component in gameObject.components) component.isDestroyed = true;
             }
             else if (target is Component component)
             {
