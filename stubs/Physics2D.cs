@@ -239,11 +239,19 @@ namespace UnityEngine
             foreach (Rigidbody2D body in Host.FindAll<Rigidbody2D>())
             {
                 FixedJoint2D joint = body.GetComponent<FixedJoint2D>();
-                if (joint != null && joint.enabled && joint.connectedBody)
+                if (joint != null && joint.enabled && joint.connectedBody) joined.Add((body, joint));
+            }
+            void Follow()
+            {
+                foreach (var (body, joint) in joined)
                 {
-                    joined.Add((body, joint));
-                    continue;
+                    body.transform.position = joint.connectedBody.transform.position + joint.offset;
+                    body.linearVelocity = joint.connectedBody.linearVelocity;
                 }
+            }
+            foreach (Rigidbody2D body in Host.FindAll<Rigidbody2D>())
+            {
+                if (joined.Any(j => j.body == body)) continue;
                 if (body.bodyType == RigidbodyType2D.Static) continue;
                 Vector2 velocity = body.linearVelocity;
                 if (body.bodyType == RigidbodyType2D.Dynamic) velocity.y += Gravity * dt;
@@ -254,17 +262,17 @@ namespace UnityEngine
                     body.transform.position += (Vector3)(velocity * dt);
                     continue;
                 }
-                List<Collider2D> own = colliders.Where(c => !c.isTrigger && bodyOf[c.id] == body).ToList();
-                List<Collider2D> others = colliders.Where(c => !c.isTrigger && bodyOf[c.id] != body).ToList();
+                // Bodies joined to this one move with it as one, and are stopped with it.
+                List<Collider2D> own = colliders.Where(c => !c.isTrigger && (bodyOf[c.id] == body
+                    || joined.Any(j => j.body == bodyOf[c.id] && j.joint.connectedBody == body))).ToList();
+                List<Collider2D> others = colliders.Where(c => !c.isTrigger && !own.Contains(c)).ToList();
                 Move(body, own, others, 0, velocity.x * dt, contacts);
+                Follow();
                 Move(body, own, others, 1, velocity.y * dt, contacts);
+                Follow();
                 PushOut(body, own, others);
             }
-            foreach (var (body, joint) in joined)
-            {
-                body.transform.position = joint.connectedBody.transform.position + joint.offset;
-                body.linearVelocity = joint.connectedBody.linearVelocity;
-            }
+            Follow();
 
             var touching = new Dictionary<(int, int), (Collider2D, Collider2D)>();
             for (int i = 0; i < colliders.Count; i++)
