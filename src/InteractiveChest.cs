@@ -29,7 +29,7 @@ public class InteractiveChest : MonoBehaviour
     void Update()
     {
         // Если игрок рядом, сундук не открыт и нажал клавишу E
-        if (playerInside && !isOpened && Keyboard.current.eKey.wasPressedThisFrame)
+        if (playerInside && !isOpened && Keyboard.current != null && Keyboard.current.eKey.wasPressedThisFrame)
         {
             OpenChest();
         }

@@ -986,6 +986,8 @@ public class PlayerMovement : MonoBehaviour
 
         while (elapsed < climbDuration)
         {
+            // Damage, death or a drop clears isClimbingUp and ends the climb where it is.
+            if (!isClimbingUp) yield break;
             // On the last frame elapsed can overshoot, so t can exceed 1. The exact target is
             // assigned after the loop.
             elapsed += Time.deltaTime;

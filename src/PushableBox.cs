@@ -223,7 +223,7 @@ public class PushableBox : MonoBehaviour
     {
         // Rats pass through the box for good: the ignore is set once per rat collider and never
         // undone.
-        if (collision.collider.GetComponent<RatAI>() != null || collision.collider.name.ToLower().Contains("rat"))
+        if (collision.collider.GetComponent<RatAI>() != null)
         {
             Collider2D myCollider = GetComponent<Collider2D>();
             if (myCollider != null) Physics2D.IgnoreCollision(myCollider, collision.collider, true);

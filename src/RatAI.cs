@@ -437,7 +437,8 @@ public class RatAI : MonoBehaviour
             }
             else
             {
-                if (dx > currentAttackRadius) rb.linearVelocity = new Vector2(currentDirection * chaseSpeed, rb.linearVelocity.y);
+                // The attack needs the full distance within the radius, so the rat closes that.
+                if (Vector2.Distance(transform.position, playerTransform.position) > currentAttackRadius) rb.linearVelocity = new Vector2(currentDirection * chaseSpeed, rb.linearVelocity.y);
                 else rb.linearVelocity = new Vector2(0, rb.linearVelocity.y);
             }
         }
@@ -462,7 +463,12 @@ public class RatAI : MonoBehaviour
 
         if (distToPlayer > targetTetherDistance + 0.1f) rb.linearVelocity = new Vector2(currentDirection * roamSpeed, rb.linearVelocity.y);
         else if (distToPlayer < targetTetherDistance - 0.1f) rb.linearVelocity = new Vector2(-currentDirection * fleeSpeed, rb.linearVelocity.y);
-        else rb.linearVelocity = new Vector2(0, rb.linearVelocity.y);
+        else
+        {
+            rb.linearVelocity = new Vector2(0, rb.linearVelocity.y);
+            // Holding in the dead band is meant, so it does not count as cornered.
+            wallStuckTimer = 0f;
+        }
 
         FlipSprite(currentDirection);
     }
@@ -583,7 +589,8 @@ public class RatAI : MonoBehaviour
             if (Mathf.Abs(rb.linearVelocity.x) < 0.1f)
             {
                 wallStuckTimer += Time.deltaTime;
-                // Half a second standing still while fleeing or stalking counts as cornered.
+                // Half a second standing still while fleeing or stalking counts as cornered; a
+                // stalking hold in the tether dead band resets the timer.
                 if (wallStuckTimer >= 0.5f)
                 {
                     wallStuckTimer = 0f; 

@@ -53,6 +53,15 @@ internal static class Game
     public static void MovePlayer(float x, float y) => Player.transform.position = new Vector3(x, y, 0f);
 
     /// <summary>
+    /// Jumps at the ledge from x 7 and hangs there.
+    /// </summary>
+    public static void HangAtTheLedge()
+    {
+        MovePlayer(7f, 0f);
+        Play("hold D 1", "Space", "wait 0.5");
+    }
+
+    /// <summary>
     /// A private field, as the inspector's debug view shows it.
     /// </summary>
     public static T Private<T>(object owner, string field)

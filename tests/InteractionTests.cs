@@ -88,7 +88,7 @@ public class InteractionTests
     }
 
     [Fact]
-    public void RatsPassThroughTheBoxOnceTheyTouchIt()
+    public void RatsPassThroughTheBoxOnceTheyTouchItButACrateStopsIt()
     {
         Game.Load("GameLevel");
         var rat = Game.Find<RatAI>("QuietRat");
@@ -102,6 +102,10 @@ public class InteractionTests
         ratBody.linearVelocity = new Vector2(-2f, 0f);
         Game.Play("wait 1");
         Assert.True(rat.transform.position.x < 3f);
+
+        Game.Find<DestructibleObject>("Crate").transform.position = new Vector3(7f, 0f, 0f);
+        Game.Play("hold D 2", "E", "hold D 3");
+        Assert.Equal(6f, Object.FindAnyObjectByType<PushableBox>().transform.position.x, 2);
     }
 
     [Fact]

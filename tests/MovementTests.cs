@@ -110,8 +110,7 @@ public class MovementTests
     public void JumpingAtALedgeHangsThenDropsOrClimbs()
     {
         Game.Load("GameLevel");
-        Game.MovePlayer(7f, 0f);
-        Game.Play("hold D 1", "Space", "wait 0.5");
+        Game.HangAtTheLedge();
         Assert.True(Game.Movement.IsClimbing);
         Assert.Equal(8.7f, X, 2);
         Assert.Equal(0.3f, Y, 2);

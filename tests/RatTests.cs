@@ -30,6 +30,17 @@ public class RatTests
     }
 
     [Fact]
+    public void RatAttacksAPlayerHangingJustAboveIt()
+    {
+        Game.Load("GameLevel");
+        Game.HangAtTheLedge();
+        Assert.True(Game.Movement.IsClimbing);
+        var rat = Game.Find<RatAI>("QuietRat");
+        rat.transform.position = new Vector3(5.2f, 0f, 0f);
+        Assert.True(Game.RunUntil(() => Game.Survival.currentHealth < 100f, 5f));
+    }
+
+    [Fact]
     public void LightMakesTheQuietRatFleeAndKeepsTheAggressiveOneOutside()
     {
         Game.Load("GameLevel");
@@ -42,6 +53,9 @@ public class RatTests
         var aggressive = Game.Find<RatAI>("AggressiveRat");
         Game.MovePlayer(aggressive.transform.position.x + 1f, 0f);
         Game.Play("Digit3", "wait 1.7");
+        Assert.Equal(RatAI.RatState.Stalking, aggressive.currentState);
+        Assert.InRange(Distance(aggressive), 5.5f, 5.9f);
+        Game.Play("wait 2");
         Assert.Equal(RatAI.RatState.Stalking, aggressive.currentState);
         Assert.InRange(Distance(aggressive), 5.5f, 5.9f);
     }
