@@ -15,10 +15,10 @@ public class DeathScreenController : MonoBehaviour
     public GameObject deathCanvasPanel;    // Общая панель смерти
     public Image darknessOval;             // Спрайт черного овала овала тьмы
     public TextMeshProUGUI deathText;      // Текст "Растворился в темноте"
-    public GameObject buttonsGroup;        // Родительский объект кнопок (скрыт по ТЗ)
+    public GameObject buttonsGroup;        // Родительский объект кнопок
 
     [Header("Настройки таймингов и размеров")]
-    public float delayBeforeFade = 3.0f;   // По ТЗ: 3 секунды перед началом
+    public float delayBeforeFade = 3.0f;   // 3 секунды перед началом
     public float fadeDuration = 2.5f;      // Длительность заполнения экрана тьмой
     [Tooltip("Максимальный размер, до которого раздувается пятно тьмы, чтобы закрыть экран")]
     public float maxOvalScale = 15.0f;     // Размер овала к концу анимации
@@ -46,16 +46,16 @@ public class DeathScreenController : MonoBehaviour
     /// </summary>
     private IEnumerator DeathSequenceRoutine()
     {
-        // 1. Задержка перед началом затемнения
+        // Задержка перед началом затемнения
         yield return new WaitForSeconds(delayBeforeFade);
 
         if (deathCanvasPanel != null)
         {
             deathCanvasPanel.SetActive(true);
-            if (buttonsGroup != null) buttonsGroup.SetActive(false); // Кнопки скрыты (ТЗ)
+            if (buttonsGroup != null) buttonsGroup.SetActive(false); // Кнопки скрыты
             if (deathText != null) deathText.gameObject.SetActive(false); // Текст скрыт
 
-            // 2-3. Плавное растворение прозрачности И увеличение овала тьмы из ниоткуда
+            // Плавное растворение прозрачности И увеличение овала тьмы из ниоткуда
             if (darknessOval != null)
             {
                 Color c = darknessOval.color;
@@ -85,11 +85,11 @@ public class DeathScreenController : MonoBehaviour
                 }
             }
 
-            // 4. Конец заливки тьмой — экран полностью закрыт черным овалом
+            // Конец заливки тьмой — экран полностью закрыт черным овалом
             if (deathText != null)
             {
                 deathText.gameObject.SetActive(true);
-                deathText.text = "Растворился в темноте"; // Авторский текст (ТЗ)
+                deathText.text = "Растворился в темноте"; // Авторский текст
             }
             
             // Небольшая пауза перед появлением кнопок

@@ -35,7 +35,7 @@ public class PlayerSurvival : MonoBehaviour
     public float starvationDamage = 1f;
     public float dehydrationDamage = 1.5f;
 
-    [Header("=== МОДУЛЬ 3: НАСТРОЙКИ БУТЫЛКИ ===")]
+    [Header("=== НАСТРОЙКИ БУТЫЛКИ ===")]
     [Tooltip("Сколько ударов крысы подряд разбивают бутылку")]
     public int ratHitsToBreakBottle = 2;
     [Tooltip("Сколько жажды восстанавливает один глоток из бутылки")]
@@ -143,7 +143,7 @@ public class PlayerSurvival : MonoBehaviour
         // 3. Регенерация здоровья
         HandleRegeneration();
 
-        // --- МОДУЛЬ 3: УПРАВЛЕНИЕ И КРАФТ ---
+        // --- УПРАВЛЕНИЕ И КРАФТ ---
         if (Keyboard.current != null)
         {
             if (Keyboard.current.zKey.wasPressedThisFrame) CraftFatCandle();
@@ -275,7 +275,7 @@ public class PlayerSurvival : MonoBehaviour
         }
     }
 
-    // --- МЕТОДЫ ПРЕДМЕТОВ (МОДУЛЬ 3) ---
+    // --- МЕТОДЫ ПРЕДМЕТОВ ---
     private void CraftFatCandle()
     {
         if (playerPockets != null)

@@ -26,7 +26,7 @@ public class PocketLightSystem : MonoBehaviour
     public float fatCandleDuration = 60f;  // Жировка горит 1 минуту
     public float waxCandleDuration = 180f; // Восковая горит 3 минуты
 
-    [Header("=== МОДУЛЬ 3: НОВЫЕ КАРМАНЫ ===")]
+    [Header("=== ЕДА, ВОДА И РЕСУРСЫ ===")]
     public int foodCount = 0;           // Кнопка 4
     public bool hasBottle = false;      // Бутылка
     public int waterBottleCharges = 0;  // Заряды воды
