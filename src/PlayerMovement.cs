@@ -308,8 +308,7 @@ public class PlayerMovement : MonoBehaviour
                 }
                 else
                 {
-                    bool canStand = CanStandUp();
-                    if (canStand)
+                    if (CanStandUp())
                     {
                         isCrawlToggled = false;
                     }
@@ -434,22 +433,6 @@ public class PlayerMovement : MonoBehaviour
         HandleVisuals(xInput);
     }
 
-    void FixedUpdate()
-    {
-        if (IsDead) return;
-
-        if (_isPushingBox)
-        {
-            float currentSpeed = moveSpeed;
-            return;
-        }
-
-        if (IsCrawling)
-        {
-            float currentSpeed = crawlSpeed;
-        }
-    }
-
     void Flip()
     {
         if (isPushingBox) return;
@@ -488,8 +471,7 @@ public class PlayerMovement : MonoBehaviour
             else if (itemType == "FatCandle") targetLight = PocketLightSystem.LightType.FatCandle;
             else if (itemType == "WaxCandle") targetLight = PocketLightSystem.LightType.WaxCandle;
 
-            bool success = pls.TriggerIgnitionFromMovement(targetLight, thoughts);
-            if (success)
+            if (pls.TriggerIgnitionFromMovement(targetLight, thoughts))
             {
                 ChangeHeldItem(itemType);
             }

@@ -82,12 +82,7 @@ public class UIManager : MonoBehaviour
                 burningIconImage.rectTransform.sizeDelta = new Vector2(activeSettings.width, activeSettings.height);
 
                 // Смещение иконки от центра, указанное в Инспекторе
-                Vector2 freshPosition = new Vector2(
-                    0f + activeSettings.positionOffset.x, 
-                    0f + activeSettings.positionOffset.y
-                );
-                
-                burningIconImage.rectTransform.anchoredPosition = freshPosition;
+                burningIconImage.rectTransform.anchoredPosition = activeSettings.positionOffset;
 
                 // Анимация заполнения полоски прогресса горения
                 if (currentMaxDuration > 0)
