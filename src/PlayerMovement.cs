@@ -1089,8 +1089,8 @@ public class PlayerMovement : MonoBehaviour
         Gizmos.DrawWireCube(zoneCenter, new Vector3(climbZoneSize.x, climbZoneSize.y, 0f));
 
         Gizmos.color = Color.yellow;
-        float topZ = zoneCenter.y + (climbZoneSize.y / 2f);
-        Vector3 topRayOrigin = new Vector3(zoneCenter.x, topZ, 0f);
+        float topY = zoneCenter.y + (climbZoneSize.y / 2f);
+        Vector3 topRayOrigin = new Vector3(zoneCenter.x, topY, 0f);
         Gizmos.DrawLine(topRayOrigin, topRayOrigin + Vector3.down * climbZoneSize.y);
     }
 
@@ -1139,15 +1139,15 @@ public class PlayerMovement : MonoBehaviour
     {
         // Each arc is approximated with 10 straight segments.
         int segments = 10;
-        float segmentAngle = sweepAngle * Mathf.Deg2Rad;
-        float currentAngle = startAngle * Mathf.Deg2Rad;
+        float sweepRadians = sweepAngle * Mathf.Deg2Rad;
+        float startRadians = startAngle * Mathf.Deg2Rad;
 
-        Vector2 prevPoint = center + new Vector2(Mathf.Cos(currentAngle), Mathf.Sin(currentAngle)) * radius;
+        Vector2 prevPoint = center + new Vector2(Mathf.Cos(startRadians), Mathf.Sin(startRadians)) * radius;
 
         for (int i = 1; i <= segments; i++)
         {
             float t = (float)i / segments;
-            float angle = currentAngle + segmentAngle * t;
+            float angle = startRadians + sweepRadians * t;
             Vector2 nextPoint = center + new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * radius;
 
             Gizmos.DrawLine(prevPoint, nextPoint);
