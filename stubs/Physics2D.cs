@@ -235,8 +235,9 @@ namespace UnityEngine
             List<Collider2D> colliders = Colliders(~0).ToList();
             var bodyOf = colliders.ToDictionary(c => c.id, c => c.attachedRigidbody);
             var contacts = new Dictionary<(int, int), (Collider2D, Collider2D)>();
+            List<Rigidbody2D> bodies = Host.FindAll<Rigidbody2D>();
             var joined = new List<(Rigidbody2D body, FixedJoint2D joint)>();
-            foreach (Rigidbody2D body in Host.FindAll<Rigidbody2D>())
+            foreach (Rigidbody2D body in bodies)
             {
                 FixedJoint2D joint = body.GetComponent<FixedJoint2D>();
                 if (joint != null && joint.enabled && joint.connectedBody) joined.Add((body, joint));
@@ -249,7 +250,7 @@ namespace UnityEngine
                     body.linearVelocity = joint.connectedBody.linearVelocity;
                 }
             }
-            foreach (Rigidbody2D body in Host.FindAll<Rigidbody2D>())
+            foreach (Rigidbody2D body in bodies)
             {
                 if (joined.Any(j => j.body == body)) continue;
                 if (body.bodyType == RigidbodyType2D.Static) continue;
